@@ -7,7 +7,6 @@ using Unity.Collections;
 using Unity.Jobs;
 using VelteVio.Persistence;
 using VelteVio.ScriptableArchitecture.Variables;
-using Klondike.Utils;
 using Klondike.Rules;
 using Klondike.Options;
 using Klondike.SceneManagement;
@@ -800,7 +799,7 @@ namespace Klondike.GameUI
             }
             else
             {
-                var anyMove = MoveGenerator.GenerateValidMoves(gameState, MoveGenerator.HintKind.Any);
+                var anyMove = MoveGenerator.GenerateValidMoves(gameState, MoveGenerator.HintKind.All);
                 if (!anyMove.Any())
                 {
                     ProcessEndGame(score, onLoss);
