@@ -40,22 +40,12 @@ namespace Klondike.Example
 
         private void BuildGame()
         {
-            var camera = new GameObject("Main Camera");
-            camera.transform.position = new Vector3(0, 0, -10);
-            camera.AddComponent<Camera>();
-            camera.AddComponent<Physics2DRaycaster>().eventMask = LayerMask.GetMask("Cards");
-            var background = camera.AddComponent<BackgroundColor>();
-            Set(background, "options", options);
-            Set(background, "colors", backgrounds);
-
-            var bgm = new GameObject("BGM").AddComponent<BgmController>();
-            Set(bgm, "options", options);
-            Set(bgm, "audioManager", audioManager);
+            BuildCameraAndMusic();
 
             // Portrait: foundations and waste over the seven columns, the talon at the right. Landscape: talon and
             // waste at the left, foundations down the right.
             portrait = BuildLayout("Portrait", i => new Vector3(-2.4f + 0.8f * i, 4f), new Vector3(0.8f, 4f), new Vector3(2.4f, 4f),
-                i => new Vector3(-2.4f + 0.8f * i, 2.5f), new Vector3(0.4f, 0));
+                i => new Vector3(-2.4f + 0.8f * i, 3.25f), new Vector3(0.4f, 0));
             landscape = BuildLayout("Landscape", i => new Vector3(3.4f, 4f - 1.25f * i), new Vector3(-4.6f, 2.5f), new Vector3(-4.6f, 4f),
                 i => new Vector3(-3f + 0.8f * i, 4f), new Vector3(0, -0.5f));
 
@@ -86,6 +76,7 @@ namespace Klondike.Example
             clock.format = new StringReference("{0:00}:{1:00}");
             clock.args = new Variable[] { timeMin, timeSec };
             timeSec.ValueChanged += clock.SetValue;
+            clock.SetValue();
             AddButton("home", sceneManager.LoadHome, hud.transform);
             AddButton("hint", () => data.HintRequested = true, hud.transform);
             AddButton("undo", () => data.UndoRequested = true, hud.transform);
@@ -106,6 +97,21 @@ namespace Klondike.Example
             listener.Raised += () => resultPanel.SetActive(true);
             resultPanel.SetActive(false);
             BuildGameSocial();
+        }
+
+        private void BuildCameraAndMusic()
+        {
+            var camera = new GameObject("Main Camera");
+            camera.transform.position = new Vector3(0, 0, -10);
+            camera.AddComponent<Camera>();
+            camera.AddComponent<Physics2DRaycaster>().eventMask = LayerMask.GetMask("Cards");
+            var background = camera.AddComponent<BackgroundColor>();
+            Set(background, "options", options);
+            Set(background, "colors", backgrounds);
+
+            var bgm = new GameObject("BGM").AddComponent<BgmController>();
+            Set(bgm, "options", options);
+            Set(bgm, "audioManager", audioManager);
         }
 
         private GameZoneLayout BuildLayout(string name, Func<int, Vector3> foundation, Vector3 waste, Vector3 talon,

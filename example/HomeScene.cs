@@ -12,7 +12,7 @@ namespace Klondike.Example
     {
         private void BuildHome()
         {
-            new GameObject("Main Camera").AddComponent<Camera>().backgroundColor = backgrounds.colors[0];
+            BuildCameraAndMusic();
             var menu = new GameObject("Menu");
             AddButton("new", sceneManager.NewGame, menu.transform);
             AddButton("continue", sceneManager.LoadSavedGame, menu.transform);
