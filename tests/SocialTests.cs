@@ -11,6 +11,8 @@ using Xunit;
 
 namespace Klondike.Tests
 {
+    using Social = UnityEngine.Social;
+
     public class SocialTests
     {
         private const string ClassicTotal = SocialManager.LeaderboardId.TotalScoreClassic;

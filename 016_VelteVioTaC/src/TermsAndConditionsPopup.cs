@@ -57,7 +57,6 @@ namespace VelteVio.TaC
             accept.text = translation.accept;
             terms.text = Link(translation.terms, links?.terms);
             policy.text = Link(translation.policy, links?.policy);
-            failure.SetActive(false);
         }
 
         /// <summary>

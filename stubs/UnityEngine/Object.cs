@@ -161,7 +161,7 @@ namespace UnityEngine
         }
 
         internal static bool IsSerialized(FieldInfo f) =>
-            !f.IsInitOnly && !f.IsNotSerialized && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
+            !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && (f.IsPublic || f.IsDefined(typeof(SerializeField), true));
 
         private static object CloneValue(object value, Dictionary<object, object> map)
         {
@@ -189,7 +189,7 @@ namespace UnityEngine
                     return newList;
             }
             var type = value.GetType();
-            if (type.IsValueType || !(type.IsSerializable || value is Events.UnityEventBase))
+            if (type.IsValueType || !(type.IsDefined(typeof(SerializableAttribute), false) || value is Events.UnityEventBase))
                 return value;
             var copy = Activator.CreateInstance(type, true);
             map[value] = copy;
