@@ -65,7 +65,8 @@ namespace Klondike.Rules {
     public static readonly Ruleset VegasDraw3 = new Ruleset {
       StartScore = -52,
       ZoneChange = VegasScore,
-      recyclePenalty = new int[2]
+      recyclePenalty = new int[2],
+      Draw3 = true
     };
 
 #pragma warning disable 0414
