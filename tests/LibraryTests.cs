@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Reflection;
 using Klondike.GameUI;
 using Klondike.Rules;
@@ -42,16 +43,22 @@ namespace Klondike.Tests
             throw new MissingFieldException(target.GetType().Name, field);
         }
 
-        /// <summary>
-        /// Forgets the cached instance, as a restart of the program would.
-        /// </summary>
+        // Forgets the cached instance, as a restart of the program would.
         private static void Restart<T>() where T : PlayerPrefsObject<T> =>
             typeof(PlayerPrefsObject<T>).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+
+        // Prefs apart from other runs sharing the working directory.
+        private static void EmptyPrefs()
+        {
+            Application.persistentDataPath =
+                Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
+            PlayerPrefs.DeleteAll();
+        }
 
         [Fact]
         public void GameSaves_SaveSurvivesRestart_AndDeleteClearsIt()
         {
-            PlayerPrefs.DeleteAll();
+            EmptyPrefs();
             Restart<GameSaves>();
             var cards = new[] { new Card(12, Suit.Spades), new Card(11, Suit.Hearts) };
             GameSaves.Instance.Save(new GameSave
@@ -89,7 +96,7 @@ namespace Klondike.Tests
         [Fact]
         public void PlayerPrefsObject_IsStoredUnderItsKeyOrElseItsFullTypeName()
         {
-            PlayerPrefs.DeleteAll();
+            EmptyPrefs();
             Restart<KeyedPrefs>();
             Restart<UnkeyedPrefs>();
             KeyedPrefs.Instance.number = 7;
@@ -202,8 +209,13 @@ namespace Klondike.Tests
             count.Value = 4;
             Assert.Equal("4 cards", format.Value);
 
+            // Wired as the inspector would: ValueChanged refuses listeners here.
+            int changes = 0;
+            var onValueChanged = (UnityEngine.Events.UnityEvent)typeof(Variable<string>).GetField("onValueChanged", AnyInstance).GetValue(format);
+            onValueChanged.AddListener(() => changes++);
             format.Value = "other";
             Assert.Equal("4 cards", format.Value);
+            Assert.Equal(0, changes);
         }
 
         private static GameObject[] Objects(string prefix, int count)

@@ -22,9 +22,13 @@ namespace Klondike.Tests
         private static void Forget<T>() where T : PlayerPrefsObject<T> =>
             typeof(PlayerPrefsObject<T>).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
 
-        /// <summary>A first start with consent given: no prefs, signed out, every service working.</summary>
+        /// <summary>
+        /// A first start with consent given: no prefs (in a file apart from other runs sharing the working directory),
+        /// signed out, every service working.
+        /// </summary>
         private static Host FirstStart()
         {
+            Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
             PlayerPrefs.DeleteAll();
             Social.Active.Reset();
             PlayerPrefs.SetInt("KlondikeTaC/Accepted", 1);

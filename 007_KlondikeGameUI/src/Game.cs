@@ -498,7 +498,7 @@ namespace Klondike.GameUI
                         {
                             moveProposition = moveProposition ?? MakeMoveFromTalonBottomClick();
                         }
-                        else
+                        else if (!gameOver)
                         {
                             ProcessEndGame(score, onLoss);
                         }

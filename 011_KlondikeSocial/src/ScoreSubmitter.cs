@@ -26,7 +26,7 @@ namespace Klondike.Social
     public void SubmitGameOver()
     {
       submitScore.Value = true;
-      socialManager.SubmitGameScore(options.Vegas, true);
+      socialManager.SubmitGameScore(options.Vegas, false);
     }
 
     /// <summary>

@@ -13,7 +13,22 @@ namespace UnityEngine
     {
         internal bool destroyed;
 
-        public string name { get; set; }
+        private string objectName;
+
+        /// <summary>
+        /// A component's name is its GameObject's.
+        /// </summary>
+        public string name
+        {
+            get => this is Component c && c.gameObject != null ? c.gameObject.name : objectName;
+            set
+            {
+                if (this is Component c && c.gameObject != null)
+                    c.gameObject.name = value;
+                else
+                    objectName = value;
+            }
+        }
 
         /// <summary>
         /// Unity's null: a destroyed object is false and equal to null.
@@ -135,7 +150,6 @@ namespace UnityEngine
             {
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
                 copy.gameObject = go;
-                copy.name = c.name;
                 go.components.Add(copy);
                 map[c] = copy;
             }
@@ -273,7 +287,7 @@ namespace UnityEngine
         internal GameObject(string name, bool intoActiveScene)
         {
             this.name = name;
-            components.Add(new Transform { gameObject = this, name = name });
+            components.Add(new Transform { gameObject = this });
             if (intoActiveScene)
             {
                 Scene = Engine.ActiveScene;
@@ -302,7 +316,6 @@ namespace UnityEngine
                     AddComponent(require.m_Type);
             var c = (Component)Activator.CreateInstance(type, true);
             c.gameObject = this;
-            c.name = name;
             components.Add(c);
             Engine.Refresh(c);
             return c;
