@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.ComponentModel;
 using UnityEngine;
 
@@ -24,74 +25,47 @@ namespace Klondike.Options
         public bool Vegas
         {
             get => vegas;
-            set
-            {
-                if (vegas == value) return;
-                vegas = value;
-                OnPropertyChanged(nameof(Vegas));
-            }
+            set => Set(ref vegas, value, nameof(Vegas));
         }
 
         public bool Draw3
         {
             get => draw3;
-            set
-            {
-                if (draw3 == value) return;
-                draw3 = value;
-                OnPropertyChanged(nameof(Draw3));
-            }
+            set => Set(ref draw3, value, nameof(Draw3));
         }
 
         public bool Hints
         {
             get => hints;
-            set
-            {
-                if (hints == value) return;
-                hints = value;
-                OnPropertyChanged(nameof(Hints));
-            }
+            set => Set(ref hints, value, nameof(Hints));
         }
 
         public bool Timer
         {
             get => timer;
-            set
-            {
-                if (timer == value) return;
-                timer = value;
-                OnPropertyChanged(nameof(Timer));
-            }
+            set => Set(ref timer, value, nameof(Timer));
         }
 
         public bool Audio
         {
             get => audio;
-            set
-            {
-                if (audio == value) return;
-                audio = value;
-                OnPropertyChanged(nameof(Audio));
-            }
+            set => Set(ref audio, value, nameof(Audio));
         }
 
         public int GameBackgroundIndex
         {
             get => gameBackgroundIndex;
-            set
-            {
-                if (gameBackgroundIndex == value) return;
-                gameBackgroundIndex = value;
-                OnPropertyChanged(nameof(GameBackgroundIndex));
-            }
+            set => Set(ref gameBackgroundIndex, value, nameof(GameBackgroundIndex));
         }
 
         /// <summary>
-        /// Raised only after the stored value has changed, so an equal assignment notifies no one.
+        /// Raises PropertyChanged only after the stored value has changed, so an equal assignment
+        /// notifies no one.
         /// </summary>
-        private void OnPropertyChanged(string propertyName)
+        private void Set<T>(ref T field, T value, string propertyName)
         {
+            if (EqualityComparer<T>.Default.Equals(field, value)) return;
+            field = value;
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
         }
     }
