@@ -27,12 +27,12 @@ namespace Klondike.Tests
         [Fact]
         public void HalfPlayedGameComesBackThroughContinueAfterHomeAndAfterARestart()
         {
-            var host = NewGame(28);
+            var host = NewGame(28, "vegas on");
             host.Command("drag 6S t4");
             host.Command("tap talon");
             host.Command("wait 3");
             var (played, time) = (Played(host), host.timeSec.Value);
-            Assert.Equal("5 2 ", played.Substring(0, 4));
+            Assert.Equal("-52 2 ", played.Substring(0, 6));
             host.Command("home");
             host.Command("continue");
             Assert.Equal(played, Played(host));

@@ -115,6 +115,16 @@ namespace Klondike.GameUI
         {
             cardsScene = SceneManager.CreateScene("Cards");
 
+            // A resumed game keeps the options it was saved with, so it replays under the same rules.
+            var resumed = PlayerPrefsObject<GameSaves>.Instance.Current;
+            if (resumed != null)
+            {
+                options.Vegas = resumed.vegas;
+                options.Draw3 = resumed.draw3;
+                options.Hints = resumed.hints;
+                options.Timer = resumed.timer;
+            }
+
             Ruleset rules = options.Vegas ? 
                 (options.Draw3 ? Ruleset.VegasDraw3 : Ruleset.Vegas) : 
                 (options.Draw3 ? Ruleset.ClassicDraw3 : Ruleset.Classic);
