@@ -1,13 +1,12 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
-using System.Reflection;
 using Klondike.Example;
 using Klondike.GameUI;
 using Klondike.Social;
 using UnityEngine;
-using VelteVio.Persistence;
 using Xunit;
+
+using static Klondike.Tests.TestUtil;
 
 namespace Klondike.Tests
 {
@@ -18,47 +17,6 @@ namespace Klondike.Tests
         private const string ClassicTotal = SocialManager.LeaderboardId.TotalScoreClassic;
         private const string ClassicBest = SocialManager.LeaderboardId.BestScoreClassic;
         private const string VegasTotal = SocialManager.LeaderboardId.TotalScoreVegas;
-
-        private static void Forget<T>() where T : PlayerPrefsObject<T> =>
-            typeof(PlayerPrefsObject<T>).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-
-        /// <summary>
-        /// A first start with consent given: no prefs (in a file apart from other runs sharing the working directory),
-        /// signed out, every service working.
-        /// </summary>
-        private static Host FirstStart()
-        {
-            Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
-            PlayerPrefs.DeleteAll();
-            Social.Active.Reset();
-            PlayerPrefs.SetInt("KlondikeTaC/Accepted", 1);
-            return Restart();
-        }
-
-        /// <summary>A restart of the program: prefs and the service's state stay.</summary>
-        private static Host Restart()
-        {
-            Forget<SocialPrefs>();
-            Forget<GameSaves>();
-            return new Host(new StringWriter());
-        }
-
-        /// <summary>What the action prints to the console, where the boards are shown.</summary>
-        private static string Console(Action action)
-        {
-            var previous = System.Console.Out;
-            var captured = new StringWriter();
-            System.Console.SetOut(captured);
-            try
-            {
-                action();
-            }
-            finally
-            {
-                System.Console.SetOut(previous);
-            }
-            return captured.ToString();
-        }
 
         /// <summary>A Classic game that ends with these scores, announced as Game's onWin and onLoss do.</summary>
         private static string ClassicGameOver(Host host, int score, long total)

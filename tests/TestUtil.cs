@@ -18,23 +18,25 @@ namespace Klondike.Tests
         private const BindingFlags Static = BindingFlags.Static | BindingFlags.NonPublic;
 
         /// <summary>
-        /// A first start with consent already given: empty prefs, portrait screen, straight to Home. The prefs file is
+        /// A first start with consent already given: empty prefs, signed out, portrait screen, straight to Home. The prefs file is
         /// kept apart from other test runs sharing the working directory.
         /// </summary>
         public static Host FirstStart(int seed = 1)
         {
             Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
             PlayerPrefs.DeleteAll();
+            UnityEngine.Social.Active.Reset();
             PlayerPrefs.SetInt("KlondikeTaC/Accepted", 1);
             Screen.SetResolution(1080, 1920, true);
             UnityEngine.Random.InitState(seed);
             return Restart();
         }
 
-        /// <summary>The program started again: prefs stay, static state (cached save, ad count) starts anew.</summary>
+        /// <summary>The program started again: prefs stay, static state (cached prefs, ad count) starts anew.</summary>
         public static Host Restart()
         {
             typeof(PlayerPrefsObject<GameSaves>).GetField("m_instance", Static).SetValue(null, null);
+            typeof(PlayerPrefsObject<Klondike.Social.SocialPrefs>).GetField("m_instance", Static).SetValue(null, null);
             typeof(KlondikeSceneManager).GetField("interstitialCount", Static).SetValue(null, 0);
             return new Host(new StringWriter());
         }
