@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -120,6 +121,7 @@ namespace ConsentServer
                 {
                     posts.Add(form);
                 }
+                Console.Error.WriteLine("[Consent endpoint] " + string.Join(", ", form.Keys.Select(k => $"{k}={form[k]}")));
             }
             byte[] answer = Encoding.UTF8.GetBytes(StatusCode < 400 ? "ok" : "error");
             context.Response.StatusCode = StatusCode;
