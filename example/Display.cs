@@ -36,7 +36,7 @@ namespace Klondike.Example
 
         /// <summary>
         /// Each card at its place, far ones first so the topmost is drawn last; empty zones show their name. A hint's
-        /// phantom card is marked with a star.
+        /// phantom card is marked with a star and named, whichever way it is turned.
         /// </summary>
         private string Table()
         {
@@ -58,8 +58,9 @@ namespace Klondike.Example
             foreach (var card in cards)
             {
                 bool faceUp = (card.transform.rotation * Vector3.forward).z > 0;
-                string label = faceUp ? CardName(card.card) : "##";
-                Draw(card.transform.position, (card.GetComponent<HintPhantom>() ? "*" + label : label).PadRight(5));
+                bool phantom = card.GetComponent<HintPhantom>();
+                string label = faceUp || phantom ? CardName(card.card) : "##";
+                Draw(card.transform.position, (phantom ? "*" + label : label).PadRight(5));
             }
             return string.Join(Environment.NewLine, grid.Select(r => r.ToString().TrimEnd())) + Environment.NewLine;
         }
