@@ -8,14 +8,12 @@ namespace UnityEngine.SceneManagement
     internal class SceneData
     {
         public readonly string name;
-        public readonly int buildIndex;
         public readonly List<GameObject> roots = new List<GameObject>();
         public bool loaded, building;
 
-        public SceneData(string name, int buildIndex)
+        public SceneData(string name)
         {
             this.name = name;
-            this.buildIndex = buildIndex;
         }
     }
 
@@ -29,10 +27,6 @@ namespace UnityEngine.SceneManagement
         }
 
         public string name => data?.name;
-        public int buildIndex => data?.buildIndex ?? -1;
-        public bool isLoaded => data != null && data.loaded;
-
-        public bool IsValid() => data != null;
 
         public GameObject[] GetRootGameObjects() => data.roots.ToArray();
     }
@@ -53,7 +47,7 @@ namespace UnityEngine.SceneManagement
 
         public static Scene CreateScene(string sceneName)
         {
-            var data = new SceneData(sceneName, -1) { loaded = true };
+            var data = new SceneData(sceneName) { loaded = true };
             Engine.loadedScenes.Add(data);
             return new Scene(data);
         }

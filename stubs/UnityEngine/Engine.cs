@@ -34,7 +34,7 @@ namespace UnityEngine
 
         internal static SceneData ActiveScene;
 
-        internal static SceneData DontDestroyScene => dontDestroyScene ??= new SceneData("DontDestroyOnLoad", -1) { loaded = true };
+        internal static SceneData DontDestroyScene => dontDestroyScene ??= new SceneData("DontDestroyOnLoad") { loaded = true };
 
         /// <summary>
         /// Set by Application.Quit: the host ends its loop.
@@ -223,7 +223,7 @@ namespace UnityEngine
         {
             foreach (var scene in loadedScenes.ToList())
                 Unload(scene);
-            var data = new SceneData(buildScene.name, buildScene.index) { loaded = true, building = true };
+            var data = new SceneData(buildScene.name) { loaded = true, building = true };
             loadedScenes.Add(data);
             ActiveScene = data;
             buildScene.build();

@@ -145,7 +145,6 @@ namespace UnityEngine
             map[original.transform] = tr;
             tr.localPosition = original.transform.localPosition;
             tr.localRotation = original.transform.localRotation;
-            tr.localScale = original.transform.localScale;
             foreach (var c in original.components.Skip(1))
             {
                 var copy = (Component)Activator.CreateInstance(c.GetType(), true);
@@ -342,14 +341,13 @@ namespace UnityEngine
         }
     }
 
-    public class Transform : Component, IEnumerable
+    public class Transform : Component
     {
         internal readonly List<Transform> children = new List<Transform>();
         private Transform parentTransform;
 
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
-        public Vector3 localScale { get; set; } = Vector3.one;
 
         public Transform parent
         {
@@ -362,8 +360,6 @@ namespace UnityEngine
         public int childCount => children.Count;
 
         public Transform GetChild(int index) => children[index];
-
-        public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
 
         public Vector3 position
         {
