@@ -39,6 +39,7 @@ namespace Klondike.Tests
             Assert.DoesNotContain("No moves left", host.Render());
             host.Command("tap talon");
             Assert.Contains("No moves left", host.Render());
+            Assert.DoesNotContain("gameOver", Console(() => host.Command("tap talon")));
         }
 
         [Fact]
