@@ -209,14 +209,17 @@ namespace UnityEngine
             foreach (var child in go.transform.children.ToList())
                 Destroy(child.gameObject);
             foreach (var c in go.components.ToList())
-            {
-                Disable(c);
-                if (StateOf(c).awoken)
-                    Send(c, "OnDestroy");
-                c.destroyed = true;
-                states.Remove(c);
-            }
+                Destroy(c);
             go.destroyed = true;
+        }
+
+        internal static void Destroy(Component c)
+        {
+            Disable(c);
+            if (StateOf(c).awoken)
+                Send(c, "OnDestroy");
+            c.destroyed = true;
+            states.Remove(c);
         }
 
         private static void Load(BuildScene buildScene)

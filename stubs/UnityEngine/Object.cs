@@ -77,10 +77,8 @@ namespace UnityEngine
                 case Transform _:
                     throw new InvalidOperationException("Can't destroy Transform component");
                 case Component c:
-                    Engine.Disable(c);
-                    Engine.Send(c, "OnDestroy");
+                    Engine.Destroy(c);
                     c.gameObject.components.Remove(c);
-                    c.destroyed = true;
                     break;
                 default:
                     Engine.Send(obj, "OnDisable");
