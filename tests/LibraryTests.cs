@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Reflection;
+using Klondike.Example;
 using Klondike.GameUI;
 using Klondike.Rules;
 using UnityEngine;
@@ -11,6 +11,8 @@ using VelteVio.ScriptableArchitecture.Components;
 using VelteVio.ScriptableArchitecture.GameEvents;
 using VelteVio.ScriptableArchitecture.Variables;
 using Xunit;
+
+using static Klondike.Tests.TestUtil;
 
 namespace Klondike.Tests
 {
@@ -29,37 +31,11 @@ namespace Klondike.Tests
 
         private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        private static void Set(object target, string field, object value)
-        {
-            for (var t = target.GetType(); t != null; t = t.BaseType)
-            {
-                var f = t.GetField(field, AnyInstance | BindingFlags.DeclaredOnly);
-                if (f != null)
-                {
-                    f.SetValue(target, value);
-                    return;
-                }
-            }
-            throw new MissingFieldException(target.GetType().Name, field);
-        }
-
-        // Forgets the cached instance, as a restart of the program would.
-        private static void Restart<T>() where T : PlayerPrefsObject<T> =>
-            typeof(PlayerPrefsObject<T>).GetField("m_instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-
-        // Prefs apart from other runs sharing the working directory.
-        private static void EmptyPrefs()
-        {
-            Application.persistentDataPath =
-                Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
-            PlayerPrefs.DeleteAll();
-        }
-
         [Fact]
         public void GameSaves_SaveSurvivesRestart_AndDeleteClearsIt()
         {
             EmptyPrefs();
-            Restart<GameSaves>();
+            Forget<GameSaves>();
             var cards = new[] { new Card(12, Suit.Spades), new Card(11, Suit.Hearts) };
             GameSaves.Instance.Save(new GameSave
             {
@@ -73,7 +49,7 @@ namespace Klondike.Tests
                 gameTime = 61.5f,
             });
 
-            Restart<GameSaves>();
+            Forget<GameSaves>();
             var loaded = GameSaves.Instance;
             Assert.True(loaded.HasSave);
             var save = loaded.Current;
@@ -89,7 +65,7 @@ namespace Klondike.Tests
             Assert.Equal(Zone.Waste, save.history[1].to);
 
             loaded.Delete();
-            Restart<GameSaves>();
+            Forget<GameSaves>();
             Assert.False(GameSaves.Instance.HasSave);
         }
 
@@ -97,8 +73,8 @@ namespace Klondike.Tests
         public void PlayerPrefsObject_IsStoredUnderItsKeyOrElseItsFullTypeName()
         {
             EmptyPrefs();
-            Restart<KeyedPrefs>();
-            Restart<UnkeyedPrefs>();
+            Forget<KeyedPrefs>();
+            Forget<UnkeyedPrefs>();
             KeyedPrefs.Instance.number = 7;
             KeyedPrefs.Instance.Save();
             UnkeyedPrefs.Instance.number = 8;
@@ -120,7 +96,7 @@ namespace Klondike.Tests
                 {
                     var index = i;
                     listeners[i] = new GameObject("L" + i).AddComponent<GameEventListener>();
-                    Set(listeners[i], "listenTo", gameEvent);
+                    Host.Set(listeners[i], "listenTo", gameEvent);
                     listeners[i].Raised += () => calls[index]++;
                 }
             });
@@ -159,7 +135,7 @@ namespace Klondike.Tests
         }
 
         private static IntVariable Int(int defaultValue) =>
-            Engine.CreateAsset<IntVariable>(v => Set(v, "defaultValue", defaultValue));
+            Engine.CreateAsset<IntVariable>(v => Host.Set(v, "defaultValue", defaultValue));
 
         [Fact]
         public void Variable_ReadsRuntimeValueWhilePlaying_AndRestartsFromDefaultOnEnable()
@@ -169,7 +145,7 @@ namespace Klondike.Tests
 
             variable.Value = 9;
             Assert.Equal(9, variable.Value);
-            Assert.Equal(5, typeof(Variable<int>).GetField("defaultValue", AnyInstance).GetValue(variable));
+            Assert.Equal(5, Host.Get<int>(variable, "defaultValue"));
 
             typeof(Variable<int>).GetMethod("OnEnable", AnyInstance).Invoke(variable, null);
             Assert.Equal(5, variable.Value);
@@ -198,7 +174,7 @@ namespace Klondike.Tests
         public void StringFormat_FormatsItsArgs_AndRefusesASet()
         {
             var count = Int(3);
-            var label = Engine.CreateAsset<StringVariable>(v => Set(v, "defaultValue", "cards"));
+            var label = Engine.CreateAsset<StringVariable>(v => Host.Set(v, "defaultValue", "cards"));
             var format = Engine.CreateAsset<StringFormat>(v =>
             {
                 v.format = "{0} {1}";
@@ -211,7 +187,7 @@ namespace Klondike.Tests
 
             // Wired as the inspector would: ValueChanged refuses listeners here.
             int changes = 0;
-            var onValueChanged = (UnityEngine.Events.UnityEvent)typeof(Variable<string>).GetField("onValueChanged", AnyInstance).GetValue(format);
+            var onValueChanged = Host.Get<UnityEngine.Events.UnityEvent>(format, "onValueChanged");
             onValueChanged.AddListener(() => changes++);
             format.Value = "other";
             Assert.Equal("4 cards", format.Value);
@@ -240,9 +216,9 @@ namespace Klondike.Tests
             Engine.Reset();
             var objects = Objects("O", count);
             var activator = new GameObject("A").AddComponent<ActivateGameObjectByIndex>();
-            Set(activator, "objects", objects);
-            Set(activator, "index", (IntReference)index);
-            Set(activator, "outOfBounds", mode);
+            Host.Set(activator, "objects", objects);
+            Host.Set(activator, "index", (IntReference)index);
+            Host.Set(activator, "outOfBounds", mode);
 
             activator.Select();
 
@@ -259,20 +235,20 @@ namespace Klondike.Tests
             var b = new GameObject("b");
             a.SetActive(false);
             var activator = new GameObject("A").AddComponent<ActivateGameObjectByIndex>();
-            Set(activator, "objects", new[] { a, null, b });
-            Set(activator, "index", (IntReference)0);
+            Host.Set(activator, "objects", new[] { a, null, b });
+            Host.Set(activator, "index", (IntReference)0);
 
             activator.Select();
             Assert.True(a.activeSelf);
             Assert.False(b.activeSelf);
 
-            Set(activator, "index", (IntReference)1);
+            Host.Set(activator, "index", (IntReference)1);
             activator.Select();
             Assert.True(a.activeSelf);
             Assert.False(b.activeSelf);
 
-            Set(activator, "deactivateOthers", false);
-            Set(activator, "index", (IntReference)2);
+            Host.Set(activator, "deactivateOthers", false);
+            Host.Set(activator, "index", (IntReference)2);
             activator.Select();
             Assert.True(a.activeSelf);
             Assert.True(b.activeSelf);
@@ -292,10 +268,10 @@ namespace Klondike.Tests
             Engine.Reset();
             var parent = new GameObject("parent").transform;
             var spawner = new GameObject("S").AddComponent<SpawnByIndex>();
-            Set(spawner, "prefabs", Objects("P", count));
-            Set(spawner, "parent", parent);
-            Set(spawner, "index", (IntReference)index);
-            Set(spawner, "outOfBounds", mode);
+            Host.Set(spawner, "prefabs", Objects("P", count));
+            Host.Set(spawner, "parent", parent);
+            Host.Set(spawner, "index", (IntReference)index);
+            Host.Set(spawner, "outOfBounds", mode);
 
             spawner.Spawn();
 
@@ -310,19 +286,19 @@ namespace Klondike.Tests
             Engine.Reset();
             var parent = new GameObject("parent").transform;
             var spawner = new GameObject("C").AddComponent<ConditionalSpawner>();
-            Set(spawner, "whenTrue", new GameObject("T"));
-            Set(spawner, "whenFalse", new GameObject("F"));
-            Set(spawner, "parent", parent);
+            Host.Set(spawner, "whenTrue", new GameObject("T"));
+            Host.Set(spawner, "whenFalse", new GameObject("F"));
+            Host.Set(spawner, "parent", parent);
 
-            Set(spawner, "condition", (BoolReference)true);
+            Host.Set(spawner, "condition", (BoolReference)true);
             spawner.Spawn();
-            Set(spawner, "condition", (BoolReference)false);
+            Host.Set(spawner, "condition", (BoolReference)false);
             spawner.Spawn();
             Assert.Equal(2, parent.childCount);
             Assert.Equal("T(Clone)", parent.GetChild(0).gameObject.name);
             Assert.Equal("F(Clone)", parent.GetChild(1).gameObject.name);
 
-            Set(spawner, "whenFalse", null);
+            Host.Set(spawner, "whenFalse", null);
             spawner.Spawn();
             Assert.Equal(2, parent.childCount);
         }

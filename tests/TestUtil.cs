@@ -23,8 +23,7 @@ namespace Klondike.Tests
         /// </summary>
         public static Host FirstStart(int seed = 1)
         {
-            Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
-            PlayerPrefs.DeleteAll();
+            EmptyPrefs();
             UnityEngine.Social.Active.Reset();
             PlayerPrefs.SetInt("KlondikeTaC/Accepted", 1);
             Screen.SetResolution(1080, 1920, true);
@@ -35,11 +34,22 @@ namespace Klondike.Tests
         /// <summary>The program started again: prefs stay, static state (cached prefs, ad count) starts anew.</summary>
         public static Host Restart()
         {
-            typeof(PlayerPrefsObject<GameSaves>).GetField("m_instance", Static).SetValue(null, null);
-            typeof(PlayerPrefsObject<Klondike.Social.SocialPrefs>).GetField("m_instance", Static).SetValue(null, null);
+            Forget<GameSaves>();
+            Forget<Klondike.Social.SocialPrefs>();
             typeof(KlondikeSceneManager).GetField("interstitialCount", Static).SetValue(null, 0);
             return new Host(new StringWriter());
         }
+
+        /// <summary>Empty prefs, kept apart from other test runs sharing the working directory.</summary>
+        public static void EmptyPrefs()
+        {
+            Application.persistentDataPath = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"klondike-tests-{Environment.ProcessId}")).FullName;
+            PlayerPrefs.DeleteAll();
+        }
+
+        /// <summary>Forgets the cached prefs object, as a restart of the program would.</summary>
+        public static void Forget<T>() where T : PlayerPrefsObject<T> =>
+            typeof(PlayerPrefsObject<T>).GetField("m_instance", Static).SetValue(null, null);
 
         /// <summary>A game dealt by New game from a seeded Home, with options set first.</summary>
         public static Host NewGame(int seed, params string[] options)
