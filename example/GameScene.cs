@@ -25,7 +25,7 @@ namespace Klondike.Example
 
         private void CreatePrefabs()
         {
-            var card = new GameObject("Card") { layer = LayerMask.GetMask("Cards") };
+            var card = new GameObject("Card");
             var ui = card.AddComponent<CardUI>();
             Set(ui, "system", data);
             Set(ui, "sprites", cardSprites);

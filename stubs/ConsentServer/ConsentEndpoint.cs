@@ -10,7 +10,7 @@ using System.Threading.Tasks;
 
 namespace ConsentServer
 {
-    public sealed class ConsentEndpoint : IDisposable
+    public sealed class ConsentEndpoint
     {
         private readonly HttpListener listener;
         private readonly List<Dictionary<string, string>> posts = new List<Dictionary<string, string>>();
@@ -44,9 +44,6 @@ namespace ConsentServer
         /// <summary>The address to post consent to.</summary>
         public string Url { get; }
 
-        /// <summary>The status code of the answers; 200 unless a test wants a failure.</summary>
-        public int StatusCode { get; set; } = 200;
-
         /// <summary>A copy of the form fields of each post received, oldest first.</summary>
         public List<Dictionary<string, string>> Posts
         {
@@ -66,11 +63,6 @@ namespace ConsentServer
                 listener.Stop();
             }
             listener.Close();
-        }
-
-        public void Dispose()
-        {
-            Stop();
         }
 
         private static int FreePort()
@@ -123,8 +115,8 @@ namespace ConsentServer
                 }
                 Console.Error.WriteLine("[Consent endpoint] " + string.Join(", ", form.Keys.Select(k => $"{k}={form[k]}")));
             }
-            byte[] answer = Encoding.UTF8.GetBytes(StatusCode < 400 ? "ok" : "error");
-            context.Response.StatusCode = StatusCode;
+            byte[] answer = Encoding.UTF8.GetBytes("ok");
+            context.Response.StatusCode = 200;
             context.Response.ContentType = "text/plain; charset=utf-8";
             context.Response.ContentLength64 = answer.Length;
             context.Response.OutputStream.Write(answer, 0, answer.Length);

@@ -8,15 +8,11 @@ namespace Lean.Localization
     /// <summary>One phrase in one language.</summary>
     public class LeanTranslation
     {
-        public LeanTranslation(string name, string language, string text)
+        public LeanTranslation(string text)
         {
-            Name = name;
-            Language = language;
             Text = text;
         }
 
-        public string Name { get; }
-        public string Language { get; }
         public string Text { get; }
     }
 
@@ -29,7 +25,6 @@ namespace Lean.Localization
         /// <summary>Setting a new language updates every enabled behaviour.</summary>
         public static string CurrentLanguage
         {
-            get => currentLanguage;
             set
             {
                 if (currentLanguage != value)
@@ -43,7 +38,7 @@ namespace Lean.Localization
         /// <summary>Adds or replaces a phrase's text in a language, and updates the behaviours showing it.</summary>
         public static void AddPhrase(string phraseName, string language, string text)
         {
-            phrases[(phraseName, language)] = new LeanTranslation(phraseName, language, text);
+            phrases[(phraseName, language)] = new LeanTranslation(text);
             if (language == currentLanguage)
             {
                 foreach (var behaviour in behaviours.ToArray())

@@ -8,7 +8,6 @@ namespace Unity.Collections
     public enum Allocator
     {
         Temp,
-        TempJob,
         Persistent
     }
 
@@ -27,8 +26,6 @@ namespace Unity.Collections
         }
 
         public int Length => items.Length;
-
-        public bool IsCreated => items != null;
 
         public T this[int index]
         {

@@ -38,7 +38,6 @@ namespace UnityEngine.Jobs
 
         public Quaternion rotation
         {
-            get => transform.rotation;
             set => transform.rotation = value;
         }
     }

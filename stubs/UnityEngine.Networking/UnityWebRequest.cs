@@ -22,7 +22,6 @@ namespace UnityEngine.Networking
         public string error { get; private set; }
         public bool isNetworkError { get; private set; }
         public bool isHttpError { get; private set; }
-        public bool isDone => operation != null && operation.isDone;
 
         /// <summary>
         /// A POST whose body is the fields, application/x-www-form-urlencoded.
@@ -53,7 +52,7 @@ namespace UnityEngine.Networking
         {
             if (operation == null)
             {
-                operation = new UnityWebRequestAsyncOperation(this, Task.Run(Send));
+                operation = new UnityWebRequestAsyncOperation(Task.Run(Send));
             }
             return operation;
         }
@@ -96,13 +95,10 @@ namespace UnityEngine.Networking
     {
         private readonly Task task;
 
-        internal UnityWebRequestAsyncOperation(UnityWebRequest request, Task task)
+        internal UnityWebRequestAsyncOperation(Task task)
         {
-            webRequest = request;
             this.task = task;
         }
-
-        public UnityWebRequest webRequest { get; }
 
         public override bool isDone => task.IsCompleted;
     }

@@ -8,7 +8,7 @@ namespace UnityEngine
     public static class Social
     {
         /// <summary>The service in use; tests reach its controls here.</summary>
-        public static Local Active { get; set; } = new Local();
+        public static Local Active { get; } = new Local();
 
         public static ILocalUser localUser => Active.localUser;
 

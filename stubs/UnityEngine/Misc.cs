@@ -34,9 +34,6 @@ namespace UnityEngine
 
         public static int Range(int minInclusive, int maxExclusive) =>
             minInclusive >= maxExclusive ? minInclusive : random.Next(minInclusive, maxExclusive);
-
-        public static float Range(float minInclusive, float maxInclusive) =>
-            minInclusive + (float)random.NextDouble() * (maxInclusive - minInclusive);
     }
 
     public static class Application
@@ -71,7 +68,6 @@ namespace UnityEngine
         public static void LogError(object message, Object context = null) => Console.Error.WriteLine("Error: " + message);
         public static void LogException(Exception exception) => LogException(exception, null);
         public static void LogException(Exception exception, Object context) => Console.Error.WriteLine("Exception: " + exception);
-        public static void LogFormat(string format, params object[] args) => Log(string.Format(format, args));
         public static void LogFormat(Object context, string format, params object[] args) => Log(string.Format(format, args));
         public static void LogWarningFormat(Object context, string format, params object[] args) => LogWarning(string.Format(format, args));
     }

@@ -59,9 +59,6 @@ namespace UnityEngine
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object =>
             Clone(original, null, position, rotation);
 
-        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation, Transform parent) where T : Object =>
-            Clone(original, parent, position, rotation);
-
         public static void Destroy(Object obj)
         {
             if (IsNull(obj))
@@ -74,8 +71,6 @@ namespace UnityEngine
                         go.transform.parent.children.Remove(go.transform);
                     go.Scene?.roots.Remove(go);
                     break;
-                case Transform _:
-                    throw new InvalidOperationException("Can't destroy Transform component");
                 case Component c:
                     Engine.Destroy(c);
                     c.gameObject.components.Remove(c);
@@ -137,7 +132,7 @@ namespace UnityEngine
 
         private static GameObject CloneHierarchy(GameObject original, Dictionary<object, object> map)
         {
-            var go = new GameObject(original.name, false) { activeSelf = original.activeSelf, layer = original.layer };
+            var go = new GameObject(original.name, false) { activeSelf = original.activeSelf };
             map[original] = go;
             var tr = go.transform;
             map[original.transform] = tr;
@@ -268,11 +263,6 @@ namespace UnityEngine
         internal SceneData Scene;
 
         public bool activeSelf { get; internal set; } = true;
-        public int layer { get; set; }
-
-        public GameObject() : this("New Game Object")
-        {
-        }
 
         /// <summary>
         /// A new object goes into the active scene; made while no scene is loaded, it is an asset (a prefab).
@@ -293,8 +283,6 @@ namespace UnityEngine
         }
 
         public Transform transform => (Transform)components[0];
-
-        public Scene scene => new Scene(transform.root.gameObject.Scene);
 
         public bool activeInHierarchy => activeSelf && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
 
@@ -347,11 +335,7 @@ namespace UnityEngine
         public Vector3 localPosition { get; set; }
         public Quaternion localRotation { get; set; } = Quaternion.identity;
 
-        public Transform parent
-        {
-            get => parentTransform;
-            set => SetParent(value);
-        }
+        public Transform parent => parentTransform;
 
         public Transform root => parentTransform == null ? this : parentTransform.root;
 

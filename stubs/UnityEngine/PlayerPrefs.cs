@@ -54,13 +54,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>
-        /// Every set is written at once, so there is nothing left to write.
-        /// </summary>
-        public static void Save()
-        {
-        }
-
         private static JToken Read(string key)
         {
             lock (gate)
