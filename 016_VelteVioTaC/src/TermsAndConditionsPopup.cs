@@ -40,7 +40,6 @@ namespace VelteVio.TaC
         private TermsAndConditions.Settings settings;
         private TermsAndConditions.Settings.Language links;
         private SystemLanguage language;
-        private bool posting;
 
         private void Start()
         {
@@ -65,10 +64,6 @@ namespace VelteVio.TaC
         /// </summary>
         public void Accept()
         {
-            if (posting)
-                return;
-
-            posting = true;
             failure.SetActive(false);
             api.PostConsent(new TermsAPI.PostConsentArgs
             {
@@ -81,7 +76,6 @@ namespace VelteVio.TaC
 
         private void OnPosted(bool success)
         {
-            posting = false;
             if (!success)
             {
                 failure.SetActive(true);
