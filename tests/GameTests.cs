@@ -70,11 +70,11 @@ namespace Klondike.Tests
         [Fact]
         public void HintShowsAPhantomAtTheDestinationOfALegalMove()
         {
-            var host = NewGame(5);
-            var (f1, ace) = (Pos(host, "f1"), Pos(host, "AH"));
+            var host = NewGame(28);
+            var (seven, six) = (Pos(host, "7H"), Pos(host, "6S"));
             host.Command("hint");
-            Assert.Equal(f1, Pos(host, "*AH"));
-            Assert.Equal(ace, Pos(host, "AH"));
+            Assert.Equal((seven.row + 1, seven.col), Pos(host, "*6S"));
+            Assert.Equal(six, Pos(host, "6S"));
         }
 
         [Fact]
@@ -86,7 +86,7 @@ namespace Klondike.Tests
             Assert.NotEqual(dealt, Board(host.Render()));
             host.Command("undo");
             Assert.Equal(dealt, Board(host.Render()));
-            Assert.Contains("Score: 0", host.Render());
+            Assert.Equal((0, 2), (host.score.Value, host.moves.Value));
         }
 
         [Fact]
