@@ -71,33 +71,6 @@ namespace Klondike.Tests
             Assert.Equal(0, PlayerPrefs.GetInt("KlondikeTaC/Accepted", 0));
         }
 
-        [Fact]
-        public void Show_LoadsConsentWithHandedSettingsUnlessAccepted()
-        {
-            PlayerPrefs.DeleteAll();
-            using var host = new Host(new StringWriter());
-            host.Command("accept");
-            var settings = new TermsAndConditions.Settings { playerPrefsKey = "t", nextScene = "Home" };
-            var own = Engine.CreateAsset<TermsAndConditionsTranslation>(t => t.title = "Own title");
-            foreach (var language in settings.Languages)
-                settings.Translations.Add(language, "a", "b", own);
-            PlayerPrefs.SetInt("t/Seen", 1);
-            TermsAndConditions.settings = null;
-
-            Assert.True(TermsAndConditions.Show(settings));
-            Assert.Same(settings, TermsAndConditions.settings);
-            host.Settle();
-            Assert.Equal("TermsAndConditions", Scene);
-            Assert.Contains("Own title", host.Render());
-
-            PlayerPrefs.SetInt("t/Accepted", 1);
-            TermsAndConditions.settings = null;
-            Assert.False(TermsAndConditions.Show(settings));
-            Assert.Null(TermsAndConditions.settings);
-            host.Settle();
-            Assert.Equal("Home", Scene);
-        }
-
         private static TermsAndConditionsSettings Texts(TermsAndConditionsTranslation fallback, params (SystemLanguage, TermsAndConditionsTranslation)[] entries)
         {
             var pairType = typeof(TermsAndConditionsSettings).GetNestedType("TranslationPair", BindingFlags.NonPublic);

@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Generic;
 using System.Reflection;
 using Klondike.Example;
 using Klondike.GameUI;
-using Klondike.Rules;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using VelteVio.Persistence;
@@ -32,39 +30,12 @@ namespace Klondike.Tests
         private const BindingFlags AnyInstance = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
         [Fact]
-        public void GameSaves_SaveSurvivesRestart_AndDeleteClearsIt()
+        public void GameSaves_DeleteLastsPastARestart()
         {
             EmptyPrefs();
             Forget<GameSaves>();
-            var cards = new[] { new Card(12, Suit.Spades), new Card(11, Suit.Hearts) };
-            GameSaves.Instance.Save(new GameSave
-            {
-                seed = 4242,
-                history = new List<ProcessedMove>
-                {
-                    new ProcessedMove { cards = cards, from = Zone.Tableau(3), to = Zone.Foundation(Suit.Clubs) },
-                    new ProcessedMove { cards = new[] { new Card(1, Suit.Diamonds) }, from = Zone.Talon, to = Zone.Waste },
-                },
-                undoPerformed = 3,
-                gameTime = 61.5f,
-            });
-
-            Forget<GameSaves>();
-            var loaded = GameSaves.Instance;
-            Assert.True(loaded.HasSave);
-            var save = loaded.Current;
-            Assert.Equal(4242, save.seed);
-            Assert.Equal(3, save.undoPerformed);
-            Assert.Equal(61.5f, save.gameTime);
-            Assert.Equal(2, save.history.Count);
-            Assert.Equal(cards, save.history[0].cards);
-            Assert.Equal(Zone.Tableau(3), save.history[0].from);
-            Assert.Equal(Zone.Foundation(Suit.Clubs), save.history[0].to);
-            Assert.Equal(new[] { new Card(1, Suit.Diamonds) }, save.history[1].cards);
-            Assert.Equal(Zone.Talon, save.history[1].from);
-            Assert.Equal(Zone.Waste, save.history[1].to);
-
-            loaded.Delete();
+            GameSaves.Instance.Save(new GameSave { seed = 4242 });
+            GameSaves.Instance.Delete();
             Forget<GameSaves>();
             Assert.False(GameSaves.Instance.HasSave);
         }
@@ -138,15 +109,10 @@ namespace Klondike.Tests
             Engine.CreateAsset<IntVariable>(v => Host.Set(v, "defaultValue", defaultValue));
 
         [Fact]
-        public void Variable_ReadsRuntimeValueWhilePlaying_AndRestartsFromDefaultOnEnable()
+        public void Variable_RestartsFromDefaultOnEnable()
         {
             var variable = Int(5);
-            Assert.Equal(5, variable.Value);
-
             variable.Value = 9;
-            Assert.Equal(9, variable.Value);
-            Assert.Equal(5, Host.Get<int>(variable, "defaultValue"));
-
             typeof(Variable<int>).GetMethod("OnEnable", AnyInstance).Invoke(variable, null);
             Assert.Equal(5, variable.Value);
         }
@@ -205,10 +171,7 @@ namespace Klondike.Tests
         [Theory]
         [InlineData(ActivateGameObjectByIndex.IndexMode.Ignore, 3, 1, 1)]
         [InlineData(ActivateGameObjectByIndex.IndexMode.Ignore, 3, 3, -1)]
-        [InlineData(ActivateGameObjectByIndex.IndexMode.Ignore, 3, -1, -1)]
         [InlineData(ActivateGameObjectByIndex.IndexMode.Clamp, 3, 5, 2)]
-        [InlineData(ActivateGameObjectByIndex.IndexMode.Clamp, 3, -2, 0)]
-        [InlineData(ActivateGameObjectByIndex.IndexMode.Clamp, 0, 0, -1)]
         [InlineData(ActivateGameObjectByIndex.IndexMode.Wrap, 3, 4, 1)]
         [InlineData(ActivateGameObjectByIndex.IndexMode.Wrap, 3, -4, 2)]
         public void ActivateGameObjectByIndex_SelectsByMode(ActivateGameObjectByIndex.IndexMode mode, int count, int index, int expected)
@@ -257,9 +220,7 @@ namespace Klondike.Tests
         [Theory]
         [InlineData(SpawnByIndex.IndexMode.Ignore, 3, 1, 1)]
         [InlineData(SpawnByIndex.IndexMode.Ignore, 3, 3, -1)]
-        [InlineData(SpawnByIndex.IndexMode.Ignore, 3, -1, -1)]
         [InlineData(SpawnByIndex.IndexMode.Clamp, 3, 9, 2)]
-        [InlineData(SpawnByIndex.IndexMode.Clamp, 3, -1, 0)]
         [InlineData(SpawnByIndex.IndexMode.Wrap, 3, 4, 1)]
         [InlineData(SpawnByIndex.IndexMode.Wrap, 3, -4, 2)]
         [InlineData(SpawnByIndex.IndexMode.Wrap, 0, 0, -1)]

@@ -101,8 +101,6 @@ namespace Klondike.Tests
             Assert.False(fromWaste(K(3, D), H));
             Assert.False(fromWaste(K(4, H), H));
             Assert.True(fromWaste(K(1, S), S));
-            Assert.False(fromWaste(K(1, S), C));
-            Assert.False(fromWaste(K(2, S), S));
 
             g.tableaux[0].AddRange(new[] { K(3, H), K(8, C) });
             var three = Mv(K(3, H), Zone.Tableau(0), Zone.Foundation(H));

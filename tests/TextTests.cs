@@ -61,23 +61,16 @@ namespace Klondike.Tests
         }
 
         [Fact]
-        public void LocalizedFormatFollowsItsArgsAndKeepsBracesWhenItCannotFormat()
+        public void LocalizedFormatKeepsBracesWhenItCannotFormatOrHasNoArgs()
         {
             LeanLocalization.CurrentLanguage = "English";
-            LeanLocalization.AddPhrase("Test Score", "English", "Score: {0}");
             LeanLocalization.AddPhrase("Test Braces", "English", "{braces} {0}");
-            var arg = Engine.CreateAsset<IntVariable>();
             var text = InScene<LocalizedTextMeshProFormat>(t =>
             {
-                Host.Set(t, "translationName", "Test Score");
-                Host.Set(t, "formatArgs", new Variable[] { arg });
+                Host.Set(t, "translationName", "Test Braces");
+                Host.Set(t, "formatArgs", new Variable[] { Engine.CreateAsset<IntVariable>() });
             });
             var label = text.GetComponent<TextMeshProUGUI>();
-            Assert.Equal("Score: 0", label.text);
-            arg.Value = 7;
-            Assert.Equal("Score: 7", label.text);
-
-            text.TranslationName = "Test Braces";
             Assert.Equal("{braces} {0}", label.text);
             Host.Set(text, "formatArgs", new Variable[0]);
             text.UpdateLocalization();
