@@ -118,7 +118,7 @@ namespace Klondike.Tests
         }
 
         [Fact]
-        public void Variable_RaisesValueChangedOnlyOnChange_AndIgnoresWrongUntypedValue()
+        public void Variable_RaisesValueChangedOnlyOnChange_IgnoresWrongUntypedValue_AndTakesNullAsDefault()
         {
             var variable = Int(5);
             int changes = 0;
@@ -134,6 +134,9 @@ namespace Klondike.Tests
             variable.UntypedValue = 7;
             Assert.Equal(7, variable.Value);
             Assert.Equal(2, changes);
+            variable.UntypedValue = null;
+            Assert.Equal(0, variable.Value);
+            Assert.Equal(3, changes);
         }
 
         [Fact]

@@ -78,6 +78,21 @@ namespace Klondike.Tests
         }
 
         [Fact]
+        public void LocalizedFormatFollowsItsVariablesPastAnEmptySlot()
+        {
+            LeanLocalization.CurrentLanguage = "English";
+            LeanLocalization.AddPhrase("Test Slots", "English", "[{0}] {1}");
+            var moves = Engine.CreateAsset<IntVariable>();
+            var text = InScene<LocalizedTextMeshProFormat>(t =>
+            {
+                Host.Set(t, "translationName", "Test Slots");
+                Host.Set(t, "formatArgs", new Variable[] { null, moves });
+            });
+            moves.Value = 4;
+            Assert.Equal("[] 4", text.GetComponent<TextMeshProUGUI>().text);
+        }
+
+        [Fact]
         public void TMProFormatTurnsBackslashNIntoALineBreak()
         {
             var min = Engine.CreateAsset<IntVariable>();

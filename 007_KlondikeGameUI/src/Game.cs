@@ -857,6 +857,8 @@ namespace Klondike.GameUI
             }
             if (dealingAnimation)
             {
+                // The job scheduled by the last Update must finish before its buffers are freed.
+                dealingAnimationJobHandle.Complete();
                 dealingAnimationTransfoms.Dispose();
                 dealingAnimationJob.animationData.Dispose();
                 dealingAnimationJob.done.Dispose();

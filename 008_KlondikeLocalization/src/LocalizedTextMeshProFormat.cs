@@ -24,7 +24,8 @@ namespace Klondike.Localization
       foreach (var arg in formatArgs)
       {
         // Removing before adding keeps exactly one subscription per variable, even if OnEnable
-        // runs again without a matching OnDisable.
+        // runs again without a matching OnDisable. Empty slots have nothing to subscribe to.
+        if (arg == null) continue;
         arg.ValueChanged -= OnFormatArgChanged;
         arg.ValueChanged += OnFormatArgChanged;
       }
@@ -41,6 +42,7 @@ namespace Klondike.Localization
 
       foreach (var arg in formatArgs)
       {
+        if (arg == null) continue;
         arg.ValueChanged -= OnFormatArgChanged;
       }
     }

@@ -49,7 +49,7 @@ namespace VelteVio.ScriptableArchitecture.Variables
                 // Null passes through, giving default(T) for value types; mismatched types only
                 // warn and leave the value unchanged.
                 if (value == null || value is T)
-                    Value = (T) value;
+                    Value = value is T typed ? typed : default(T);
                 else
                     Debug.LogWarning(
                         $"Trying to assign a value of type {value?.GetType()} to a variable of type {Type}",

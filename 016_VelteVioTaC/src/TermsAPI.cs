@@ -49,8 +49,9 @@ namespace VelteVio.TaC
                 { "legal.privacy_policy", args.privacyUrl },
             };
 
-            // Sent as a form post; keys with dots are field names expected by the server.
-            var uwr = UnityWebRequest.Post(endpointUrl, data);
+            // Sent as a form post; keys with dots are field names expected by the server. Disposed,
+            // with its handlers, when the coroutine ends or throws.
+            using var uwr = UnityWebRequest.Post(endpointUrl, data);
 
             if (Application.isEditor)
             {

@@ -8,7 +8,7 @@ using System.Threading.Tasks;
 
 namespace UnityEngine.Networking
 {
-    public class UnityWebRequest
+    public class UnityWebRequest : IDisposable
     {
         private static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
 
@@ -55,6 +55,13 @@ namespace UnityEngine.Networking
                 operation = new UnityWebRequestAsyncOperation(Task.Run(Send));
             }
             return operation;
+        }
+
+        /// <summary>
+        /// Unity frees the request's native memory here; this one holds managed memory only.
+        /// </summary>
+        public void Dispose()
+        {
         }
 
         private async Task Send()
