@@ -63,9 +63,8 @@ public class GameZoneLayoutContext : Context<GameZoneLayout, GameZoneLayoutConte
         {
             Debug.Log("GZLC Create");
             return Enumerable.Range(0, UnitySceneManager.sceneCount)
-                .SelectMany(i => UnitySceneManager.GetSceneAt(i).GetRootGameObjects(), (i, root) =>
-                    new { i, root })
-                .SelectMany(a => a.root.GetComponentsInChildren<GameZoneLayout>(), (a, gzl) => gzl)
+                .SelectMany(i => UnitySceneManager.GetSceneAt(i).GetRootGameObjects())
+                .SelectMany(root => root.GetComponentsInChildren<GameZoneLayout>())
                 .FirstOrDefault();
         }
     }

@@ -34,21 +34,17 @@ namespace VelteVio.TaC.Internal
             /// </summary>
             public bool MoveNext()
             {
-                bool ret;
-
                 try
                 {
-                    ret = wrapped.MoveNext();
+                    return wrapped.MoveNext();
                 }
                 catch (Exception e)
                 {
                     catchBlock(e);
                     // Returning false stops the coroutine after the handler runs, so it never
                     // resumes past a throwing step.
-                    ret = false;
+                    return false;
                 }
-
-                return ret;
             }
 
             public void Reset() => wrapped.Reset();
