@@ -81,14 +81,14 @@ namespace Klondike.Rules {
           // No rules on moving cards to the waste
           return true;
         case ZoneKind.Tableau:
-          var check = gameState.tableaux[move.dest.Index].LastOrDefault();
-          if(!check.IsValid) {
+          var tableauTop = gameState.tableaux[move.dest.Index].LastOrDefault();
+          if(!tableauTop.IsValid) {
             // Kings can only be placed over an empty space
             return move.card.Rank == 13;
           }
 
           // Alternating colours and an 1 rank difference between cards
-          return check.Suit.Red() != move.card.Suit.Red() && check.Rank - move.card.Rank == 1;
+          return tableauTop.Suit.Red() != move.card.Suit.Red() && tableauTop.Rank - move.card.Rank == 1;
         case ZoneKind.Foundation:
           // Only the last card of a zone can go to a foundation
           if(move.card != gameState.GetZone(move.source).Last()) {
@@ -100,10 +100,10 @@ namespace Klondike.Rules {
             return false;
           }
 
-          var check2 = gameState.foundations[move.dest.Index].LastOrDefault();
+          var foundationTop = gameState.foundations[move.dest.Index].LastOrDefault();
 
           // One rank higher
-          return move.card.Rank - check2.Rank == 1;
+          return move.card.Rank - foundationTop.Rank == 1;
       }
 
       return false;

@@ -89,10 +89,10 @@ namespace Klondike.Rules {
       return recyclesDone < recyclePenalty.Length || allowRecycleAfterLast;
     }
 
-    public int RecyclePenalty(int recyslesDone) {
+    public int RecyclePenalty(int recyclesDone) {
       // Counts past the end reuse the last entry, so for penalties {0, 0, 20} the fourth recycle
       // still costs 20.
-      return recyclePenalty[Mathf.Min(recyslesDone, recyclePenalty.Length - 1)];
+      return recyclePenalty[Mathf.Min(recyclesDone, recyclePenalty.Length - 1)];
     }
 
     public bool Draw3 { get; private set; }
