@@ -5,7 +5,6 @@ using UnityEngine.Jobs;
 using UnityEngine.SceneManagement;
 using Unity.Collections;
 using Unity.Jobs;
-using VelteVio.Persistence;
 using VelteVio.ScriptableArchitecture.Variables;
 using Klondike.Rules;
 using Klondike.Options;
@@ -45,7 +44,7 @@ namespace Klondike.GameUI
         private bool dealingAnimation = false;
         private DealingAnimationJob dealingAnimationJob;
         private JobHandle dealingAnimationJobHandle;
-        private TransformAccessArray dealingAnimationTransfoms;
+        private TransformAccessArray dealingAnimationTransforms;
         private float dealingAnimationEndTime;
 
         [SerializeField]
@@ -108,7 +107,7 @@ namespace Klondike.GameUI
         [ContextMenu("Delete Saved Game")]
         private void DeleteSave()
         {
-            PlayerPrefsObject<GameSaves>.Instance.Delete();
+            GameSaves.Instance.Delete();
         }
 
         private void OnEnable()
@@ -116,7 +115,7 @@ namespace Klondike.GameUI
             cardsScene = SceneManager.CreateScene("Cards");
 
             // A resumed game keeps the options it was saved with, so it replays under the same rules.
-            var resumed = PlayerPrefsObject<GameSaves>.Instance.Current;
+            var resumed = GameSaves.Instance.Current;
             if (resumed != null)
             {
                 options.Vegas = resumed.vegas;
@@ -160,7 +159,7 @@ namespace Klondike.GameUI
             // A saved seed takes priority, so a resumed game re-deals the same deck before its
             // history is replayed on top. A seed of 0 means no fixed seed, and a random nonzero
             // one is picked.
-            int seed = PlayerPrefsObject<GameSaves>.Instance?.Current?.seed ?? randomSeed.Value;
+            int seed = GameSaves.Instance?.Current?.seed ?? randomSeed.Value;
             if(seed == 0)
             {
                 seed = Random.Range(1, int.MaxValue);
@@ -190,11 +189,11 @@ namespace Klondike.GameUI
             }
             gameState.talon.AddRange(decklist.Slice(decklistIndex));
 
-            if (!PlayerPrefsObject<GameSaves>.Instance.HasSave)
+            if (!GameSaves.Instance.HasSave)
             {
                 // Card values are used as indices into allCards. This works because allCards was
                 // filled in Card.FromIndex order.
-                dealingAnimationTransfoms = new TransformAccessArray(
+                dealingAnimationTransforms = new TransformAccessArray(
                     decklist
                         .Slice(0, decklistIndex)
                         .Select(i => allCards[i].transform)
@@ -210,12 +209,12 @@ namespace Klondike.GameUI
                 InitializeDealingAnimation(layout);
                 dealingAnimationEndTime = dealingAnimationJob.startTime + 0.5f + decklistIndex * 0.1f;
 
-                dealingAnimationJobHandle = dealingAnimationJob.Schedule(dealingAnimationTransfoms);
+                dealingAnimationJobHandle = dealingAnimationJob.Schedule(dealingAnimationTransforms);
                 dealingAnimation = true;
 
                 // A fresh game is saved immediately with its seed and an empty history, so it can
                 // be resumed.
-                PlayerPrefsObject<GameSaves>.Instance.Save(new GameSave
+                GameSaves.Instance.Save(new GameSave
                 {
                     vegas = options.Vegas,
                     draw3 = options.Draw3,
@@ -224,13 +223,13 @@ namespace Klondike.GameUI
                     seed = seed,
                     history = history
                 });
-                PlayerPrefsObject<GameSaves>.Instance.Save();
+                GameSaves.Instance.Save();
 
                 gameTime = 0f;
             }
             else
             {
-                var save = PlayerPrefsObject<GameSaves>.Instance.Current;
+                var save = GameSaves.Instance.Current;
                 // Entries without cards, such as timer penalties, are not replayed as moves. They
                 // are still kept in history because the score is rebuilt from every entry.
                 foreach (var entry in save.history)
@@ -350,7 +349,7 @@ namespace Klondike.GameUI
                 // Native buffers are freed only once every dealt card has finished its flip.
                 if (dealingAnimationJob.done.All(b => b == 1))
                 {
-                    dealingAnimationTransfoms.Dispose();
+                    dealingAnimationTransforms.Dispose();
                     dealingAnimationJob.animationData.Dispose();
                     dealingAnimationJob.done.Dispose();
                     dealingAnimation = false;
@@ -364,7 +363,7 @@ namespace Klondike.GameUI
                         // layout changes mid-animation.
                         InitializeDealingAnimation(isPortrait ? portraitLayout : landscapeLayout);
                     }
-                    dealingAnimationJobHandle = dealingAnimationJob.Schedule(dealingAnimationTransfoms, new JobHandle());
+                    dealingAnimationJobHandle = dealingAnimationJob.Schedule(dealingAnimationTransforms, new JobHandle());
 
                     if (options.Audio)
                     {
@@ -380,21 +379,21 @@ namespace Klondike.GameUI
                 {
                     // Time is bucketed in 10-second steps. With the timer option on, crossing a
                     // boundary (say 9.9 s to 10.0 s) adds a -2 score entry.
-                    int prevTimeMin = Mathf.FloorToInt(gameTime / 10f);
+                    int prevTimeStep = Mathf.FloorToInt(gameTime / 10f);
                     gameTime += Time.deltaTime;
 
                     timeMin.Value = Mathf.FloorToInt(gameTime / 60f);
                     timeSec.Value = Mathf.FloorToInt(gameTime % 60f);
 
-                    if (options.Timer && prevTimeMin != Mathf.FloorToInt(gameTime / 10f))
+                    if (options.Timer && prevTimeStep != Mathf.FloorToInt(gameTime / 10f))
                     {
                         history.Add(new ProcessedMove { scoreDelta = -2 });
                         UpdateScoreAndMoves();
                     }
 
-                    if (PlayerPrefsObject<GameSaves>.Instance.HasSave)
+                    if (GameSaves.Instance.HasSave)
                     {
-                        PlayerPrefsObject<GameSaves>.Instance.Current.gameTime = gameTime;
+                        GameSaves.Instance.Current.gameTime = gameTime;
                     }
                 }
 
@@ -659,7 +658,7 @@ namespace Klondike.GameUI
             var proposedMove = new GameAction()
             {
                 card = drop.card,
-                source = cardZones[(int)drop.card],
+                source = cardZones[drop.card],
                 dest = drop.zone
             };
             cardZones.Dispose();
@@ -676,7 +675,7 @@ namespace Klondike.GameUI
             using (var cardZones = new NativeArray<Zone>(52, Allocator.Temp))
             {
                 gameState.GetZones(cardZones);
-                return MoveGenerator.GenerateMove(card, cardZones[(int)card], gameState);
+                return MoveGenerator.GenerateMove(card, cardZones[card], gameState);
             }            
         }
 
@@ -747,10 +746,10 @@ namespace Klondike.GameUI
             moves.Value = history.Count(h => h.cards?.Length > 0) + undoPerformed * 2;
 
             // Every score update also saves a copy of history and the undo count.
-            var save = PlayerPrefsObject<GameSaves>.Instance.Current;
+            var save = GameSaves.Instance.Current;
             save.history = history.ToList();
             save.undoPerformed = undoPerformed;
-            PlayerPrefsObject<GameSaves>.Instance.Save(save);
+            GameSaves.Instance.Save(save);
         }
 
         /// <summary>
@@ -823,23 +822,23 @@ namespace Klondike.GameUI
             {
                 // Vegas totals only accumulate non-negative results, while Classic totals take the
                 // score as is.
-                totalScore.Value = PlayerPrefsObject<GameSaves>.Instance.totalVegasScore += Mathf.Max(score, 0);
+                totalScore.Value = GameSaves.Instance.totalVegasScore += Mathf.Max(score, 0);
             }
             else
             {
-                totalScore.Value = PlayerPrefsObject<GameSaves>.Instance.totalClassicScore += score;
+                totalScore.Value = GameSaves.Instance.totalClassicScore += score;
             }
 
             // The save is deleted before listeners run, so a new game started from onWin or onLoss
             // does not resume this one.
-            PlayerPrefsObject<GameSaves>.Instance.Delete();
+            GameSaves.Instance.Delete();
             gameOver = true;
             action.Invoke();
 
             string gameKind = options.Vegas ? "vegas" : "classic";
             UnityEngine.Analytics.AnalyticsEvent.GameOver(gameKind, new Dictionary<string, object>
             {
-                { "score", (int)score },
+                { "score", score },
                 { "time", gameTime },
                 { "win", action == onWin }
             });
@@ -859,7 +858,7 @@ namespace Klondike.GameUI
             {
                 // The job scheduled by the last Update must finish before its buffers are freed.
                 dealingAnimationJobHandle.Complete();
-                dealingAnimationTransfoms.Dispose();
+                dealingAnimationTransforms.Dispose();
                 dealingAnimationJob.animationData.Dispose();
                 dealingAnimationJob.done.Dispose();
                 dealingAnimation = false;
@@ -876,18 +875,18 @@ namespace Klondike.GameUI
             cardAnimation.endRotations.Dispose();
 
             // Writes the current save, including gameTime, only while a game is in progress.
-            if (PlayerPrefsObject<GameSaves>.Instance.HasSave)
+            if (GameSaves.Instance.HasSave)
             {
-                PlayerPrefsObject<GameSaves>.Instance.Save();
+                GameSaves.Instance.Save();
             }
         }
 
         private void OnApplicationFocus(bool focus)
         {
             // Saves when focus is lost, since mobile apps may be killed without OnDisable.
-            if(!focus && PlayerPrefsObject<GameSaves>.Instance.HasSave)
+            if(!focus && GameSaves.Instance.HasSave)
             {
-                PlayerPrefsObject<GameSaves>.Instance.Save();
+                GameSaves.Instance.Save();
             }
         }
 
@@ -987,7 +986,7 @@ namespace Klondike.GameUI
 
             public void Execute(int index, TransformAccess transform)
             {
-                int i = (int)cards[index];
+                int i = cards[index];
                 float t = Mathf.Clamp01((currentTime - startTimes[i]) / duration); 
                 // t(1-t) peaks at 0.25 when t = 0.5. Scaling by 10 and clamping holds the lift at
                 // 1 for t between about 0.11 and 0.89, so cards hop toward the camera while

@@ -60,7 +60,7 @@ namespace Klondike.Localization
           argValues[i] = formatArgs[i]?.UntypedValue;
         }
 
-        GetComponentExtension.GetComponent<TextMeshProUGUI>(gameObject, ref text).text = SafeFormat(translation.Text, argValues);
+        gameObject.GetComponent(ref text).text = SafeFormat(translation.Text, argValues);
       }
     }
 

@@ -37,7 +37,7 @@ namespace Klondike.Rules {
       current = next;
       // Each entry holds the card that follows the indexed card, so the chain must reach end or
       // this loops without stopping.
-      next = nextPointers[(int)next];
+      next = nextPointers[next];
       return true;
     }
 

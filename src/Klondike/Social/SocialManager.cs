@@ -100,7 +100,7 @@ namespace Klondike.Social
       // resubmits both boards next time.
       if (this.submitScore)
       {
-        var lastGameScore = (long)this.lastGameScore.Value;
+        var lastGameScore = this.lastGameScore.Value;
         var totalScore = this.totalScore.Value;
 
         if (vegas)
